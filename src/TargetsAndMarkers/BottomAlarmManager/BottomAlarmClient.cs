@@ -483,9 +483,9 @@ namespace Lornevia.TargetsAndMarkers.BottomAlarmManager
             //remove profiles that are not available
             foreach (String key in _bottomProfileActivationDictionary.Keys)
             {
-                // This is a substring test on the raw string, so a key that is a prefix of an
-                // available profile (e.g. "PV1" within "PV1-1") is kept.
-                if (!profilesAvailable.Contains(key))
+                // Membership in the list, so a key that is a prefix of an available profile (e.g.
+                // "PV1" beside "PV1-1") is removed.
+                if (!profilesAvailableAsList.Contains(key))
                 {
                     profileList.Remove(key);
                 }
@@ -740,10 +740,9 @@ namespace Lornevia.TargetsAndMarkers.BottomAlarmManager
         //-----------------------------------------------------------------------------
         public void NotifyActiveSourceChanged(string bstrServerApplication)
         {
-            _dataSource = bstrServerApplication;
-            // Unsubscribes from the old source's paths before switching. _dataSource has already
-            // been replaced, so UnSubscribe builds its paths from the new source name.
+            // Unsubscribes from the old source's paths before switching to the new source.
             UnSubscribe();
+            _dataSource = bstrServerApplication;
             Subscribe();
         }
         #endregion

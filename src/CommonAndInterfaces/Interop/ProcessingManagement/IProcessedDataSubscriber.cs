@@ -7,7 +7,6 @@ namespace Lornevia.CommonAndInterfaces.Interop.ProcessingManagement
     
     [ComImport]
     [InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
-    [TypeIdentifier("Lornevia.CommonAndInterfaces.Interop.ProcessingManagement.IProcessedDataSubscriber", "BAFFB98E-626D-4FD4-B61D-3849903F846C")]
     [Guid("BAFFB98E-626D-4FD4-B61D-3849903F846C")]
     public interface IProcessedDataSubscriber
     {

@@ -7,7 +7,6 @@ namespace Lornevia.CommonAndInterfaces.Interop.RemoteCommandManagement
     
     [ComImport]
     [InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
-    [TypeIdentifier("Lornevia.CommonAndInterfaces.Interop.RemoteCommandManagement.IDataSourceObserver", "5ABEDFC8-9463-4C40-AE94-22A903F3F3EB")]
     [Guid("5ABEDFC8-9463-4C40-AE94-22A903F3F3EB")]
     public interface IDataSourceObserver
     {

@@ -1,0 +1,10 @@
+namespace Lornevia.CommonAndInterfaces.Interop.SounderOperationManagement
+{
+    /// <summary>
+    /// Operation modes an observer can subscribe to.
+    /// </summary>
+    public enum SounderMode
+    {
+        SounderMode_Active = 1
+    }
+}

@@ -1,0 +1,6 @@
+namespace Lornevia.CommonAndInterfaces.Utility.Parameter.Provider
+{
+    public class StringParameter : ProviderParameter<string>
+    {
+    }
+}
