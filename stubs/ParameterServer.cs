@@ -21,7 +21,7 @@ namespace Lornevia.Stubs
         public ParameterServer()
         {
             foreach (string path in new[] { ProfilesPath, ChannelsPath })
-                _hostValues[path] = (ProviderParameter<string[]>)new ProviderParameter<string[]>().Initialize(path, "Published by the host", null);
+                _hostValues[path] = new ProviderParameter<string[]>().Initialize(path, "Published by the host", null);
         }
 
         /// <summary>
