@@ -123,9 +123,13 @@ namespace Lornevia.Tests
             remoteProfiles.Send(2, "PV1", 30, 40, 5);
             Assert.Equal(2, State(host));
 
+            host.DataSources.SetActiveSource("nowhere");
+            host.Server.SetValue(Client + "EnableMessageSound", false);
+            Assert.All(host.Logger.Messages, m => Assert.True(m.Acknowledged));
+
             host.Client.Stop();
             host.DataSources.SetActiveSource("local");
-            Assert.Contains(host.Server.OpenSubscriptions, p => p.StartsWith("remote/BottomAlarmManager/"));
+            Assert.DoesNotContain(host.Server.OpenSubscriptions, p => p.Contains("/BottomAlarmManager/"));
         }
     }
 }

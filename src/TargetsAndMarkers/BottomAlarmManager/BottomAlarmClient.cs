@@ -30,7 +30,7 @@ namespace Lornevia.TargetsAndMarkers.BottomAlarmManager
         private readonly StringParameter _bottomProfilesCausingAlarm = new StringParameter();
         private readonly IntParameter _debug = new IntParameter();
         
-        const int EnableSoundCookie = 0;
+        const int EnableSoundCookie = 2002;
         const int ProfileActivationCookie = 2001;
 
         private Dictionary<string, int> _bottomProfileActivationDictionary = new Dictionary<string, int>();
@@ -668,8 +668,7 @@ namespace Lornevia.TargetsAndMarkers.BottomAlarmManager
         public void NotifyValueChanged(int lCookie, object vPar, ulong dwlTime, object pIUnkParam)
         {
             // The subscription cookies are compared in this order. A cookie left at 0 after a
-            // failed subscribe also matches EnableSoundCookie (0) further down, but this branch is
-            // checked first.
+            // failed subscribe matches none of the fixed cookies.
             if (lCookie == _profilesAvailableCookie)
             {
                 var profilesAvailable = (string)vPar;
