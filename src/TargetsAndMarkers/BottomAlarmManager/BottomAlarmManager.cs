@@ -172,7 +172,7 @@ namespace Lornevia.TargetsAndMarkers.BottomAlarmManager
             else
             {
                 _lastProfileId = new string(_profile.FanID);
-                _repatedProfiles = 0;
+                _repatedProfiles = 1;
             }
 
             for (Int32 i = 0; i < _profile.ValidPoints; i++)
@@ -235,7 +235,7 @@ namespace Lornevia.TargetsAndMarkers.BottomAlarmManager
             else
             {
                 _lastProfileId = channelName;
-                _repatedProfiles = 0;
+                _repatedProfiles = 1;
             }
             // The shallow test uses >=, so a depth equal to the shallow limit alarms. The deep
             // test uses a strict <, so a depth equal to the deep limit does not.
