@@ -545,10 +545,10 @@ namespace Lornevia.TargetsAndMarkers.BottomAlarmManager
         {
             try
             {
-                IHierarchicalParameterStg2 pleph = pUnkStateContext as IHierarchicalParameterStg2;
-                if (pleph != null)
+                IHierarchicalParameterStg2 parameterStg = pUnkStateContext as IHierarchicalParameterStg2;
+                if (parameterStg != null)
                 {
-                    var value = pleph.GetValue("BottomAlarmState", 1);
+                    var value = parameterStg.GetValue("BottomAlarmState", 1);
                     // A persisted 2 (On) is loaded as 1 (Off), so the system never starts with an
                     // alarm already raised.
                     if (value == 2)
@@ -574,10 +574,10 @@ namespace Lornevia.TargetsAndMarkers.BottomAlarmManager
         {
             try
             {
-                IHierarchicalParameterStg2 pleph = pUnkStateContext as IHierarchicalParameterStg2;
-                if (pleph != null)
+                IHierarchicalParameterStg2 parameterStg = pUnkStateContext as IHierarchicalParameterStg2;
+                if (parameterStg != null)
                 {
-                    pleph.SetValue("BottomAlarmState", _bottomAlarmState.Value);
+                    parameterStg.SetValue("BottomAlarmState", _bottomAlarmState.Value);
                 }
 
             }
