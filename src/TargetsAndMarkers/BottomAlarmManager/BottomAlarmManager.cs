@@ -70,7 +70,7 @@ namespace Lornevia.TargetsAndMarkers.BottomAlarmManager
         private readonly Dictionary<string, int> _bottomProfileActivation = new Dictionary<string, int>();
         private UInt32 _lastPingNo;
         private UInt64 _lastPingTime;
-        private int _repatedProfiles;
+        private int _repeatedProfiles;
         private readonly List<string> _bottomProfileAlarmStatusList = new List<string>();
 
         /// <summary>
@@ -154,16 +154,16 @@ namespace Lornevia.TargetsAndMarkers.BottomAlarmManager
             {
                 _lastPingNo = _profile.PingNumber;
                 _lastProfileId = new string(_profile.FanID);
-                _repatedProfiles = 0;
+                _repeatedProfiles = 0;
                 _bottomProfileAlarmStatusList.Clear();
                 _bottomProfileAlarmStatusList.Add("");
             }
             // If the same fan arrives twice within one ping, it is checked only once.
-            // _repatedProfiles counts arrivals from the current fan.
+            // _repeatedProfiles counts arrivals from the current fan.
             if (_lastProfileId == new string(_profile.FanID))
             {
-                _repatedProfiles++;
-                if (_repatedProfiles > 1)
+                _repeatedProfiles++;
+                if (_repeatedProfiles > 1)
                 {
                     MsgLog.LogDebugMessage("BottomAlarmManager received multiple profiles. PingNo.: " + _lastPingNo + " ProfileID: " + _lastProfileId);
                     return;
@@ -172,7 +172,7 @@ namespace Lornevia.TargetsAndMarkers.BottomAlarmManager
             else
             {
                 _lastProfileId = new string(_profile.FanID);
-                _repatedProfiles = 1;
+                _repeatedProfiles = 1;
             }
 
             for (Int32 i = 0; i < _profile.ValidPoints; i++)
@@ -217,7 +217,7 @@ namespace Lornevia.TargetsAndMarkers.BottomAlarmManager
             {
                 _lastPingTime = _sbd.Time;
                 _lastProfileId = channelName;
-                _repatedProfiles = 0;
+                _repeatedProfiles = 0;
                 _bottomProfileAlarmStatusList.Clear();
                 _bottomProfileAlarmStatusList.Add("");
                 if (_startPingNo < StartPingNoLimit)
@@ -225,8 +225,8 @@ namespace Lornevia.TargetsAndMarkers.BottomAlarmManager
             }
             if (_lastProfileId == channelName)
             {
-                _repatedProfiles++;
-                if (_repatedProfiles > 1)
+                _repeatedProfiles++;
+                if (_repeatedProfiles > 1)
                 {
                     MsgLog.LogDebugMessage("BottomAlarmManager received multiple profiles. PingNo.: " + _lastPingNo + " ProfileID: " + _lastProfileId);
                     return;
@@ -235,7 +235,7 @@ namespace Lornevia.TargetsAndMarkers.BottomAlarmManager
             else
             {
                 _lastProfileId = channelName;
-                _repatedProfiles = 1;
+                _repeatedProfiles = 1;
             }
             // The shallow test uses >=, so a depth equal to the shallow limit alarms. The deep
             // test uses a strict <, so a depth equal to the deep limit does not.
