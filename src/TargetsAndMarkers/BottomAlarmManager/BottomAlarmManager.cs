@@ -406,7 +406,7 @@ namespace Lornevia.TargetsAndMarkers.BottomAlarmManager
             #region user code #1
             try
             {
-                Lornevia.CommonAndInterfaces.ManagedInterfaces.IHierarchicalParameterStg2 parameterStg = pUnkStateContext as Lornevia.CommonAndInterfaces.ManagedInterfaces.IHierarchicalParameterStg2;
+                IHierarchicalParameterStg2 parameterStg = pUnkStateContext as IHierarchicalParameterStg2;
                 if (parameterStg != null)
                 {
                     _horizontalAlarmLimit.Update(parameterStg.GetValue("HorizontalAlarmLimit", _horizontalAlarmLimit));
@@ -426,7 +426,7 @@ namespace Lornevia.TargetsAndMarkers.BottomAlarmManager
             #region user code #2
             try
             {
-                Lornevia.CommonAndInterfaces.ManagedInterfaces.IHierarchicalParameterStg2 parameterStg = pUnkStateContext as Lornevia.CommonAndInterfaces.ManagedInterfaces.IHierarchicalParameterStg2;
+                IHierarchicalParameterStg2 parameterStg = pUnkStateContext as IHierarchicalParameterStg2;
                 if (parameterStg != null)
                 {
                     parameterStg.SetValue("HorizontalAlarmLimit", _horizontalAlarmLimit);
