@@ -187,7 +187,7 @@ namespace Lornevia.TargetsAndMarkers.BottomAlarmManager
                     // Produces FanID:ping:horDist:Z:index, with one decimal place and invariant
                     // culture. For example, "PV1-1:123:75.0:12.7:4". The break stops after the
                     // first alarming point in each profile.
-                    string alarmDetail = (new string(_profile.FanID)).TrimEnd('\0') + ":" + _profile.PingNumber + ":" + relativeHorDist.ToString("F1", System.Globalization.CultureInfo.InvariantCulture) +
+                    string alarmDetail = new string(_profile.FanID).TrimEnd('\0') + ":" + _profile.PingNumber + ":" + relativeHorDist.ToString("F1", System.Globalization.CultureInfo.InvariantCulture) +
                         ":" + _profile.ProfilePoints[i].RelDistanceZ.ToString("F1", System.Globalization.CultureInfo.InvariantCulture) + ":" + i;
                     // A slot holding "" or a " :ping" placeholder is overwritten. Any other value
                     // means a real alarm is already there, so this one is appended.
@@ -203,8 +203,7 @@ namespace Lornevia.TargetsAndMarkers.BottomAlarmManager
             // update per ping when there is no alarm.
             if (_bottomProfileAlarmStatusList.Count > 0 && _bottomProfileAlarmStatusList[0] == "")
             {
-                string empty = " :" + _profile.PingNumber;
-                _bottomProfileAlarmStatusList[0] = (empty);
+                _bottomProfileAlarmStatusList[0] = " :" + _profile.PingNumber;
                 UpdateStringFromList(_bottomProfileAlarmStatusLastPing, _bottomProfileAlarmStatusList);
             }
         }
@@ -250,7 +249,7 @@ namespace Lornevia.TargetsAndMarkers.BottomAlarmManager
                     {
                         // Produces channel:time:0:depth:0. The zeros keep the field positions the
                         // same as the sonar format.
-                        string alarmDetail = (channelName).TrimEnd('\0') + ":" + _sbd.Time + ":0" +
+                        string alarmDetail = channelName.TrimEnd('\0') + ":" + _sbd.Time + ":0" +
                             ":" + _sbd.BottomDepth.ToString("F1", System.Globalization.CultureInfo.InvariantCulture) + ":0";
                         if (_bottomProfileAlarmStatusList[0] == "" || _bottomProfileAlarmStatusList[0].StartsWith(" :"))
                             _bottomProfileAlarmStatusList[0] = alarmDetail;
@@ -268,7 +267,7 @@ namespace Lornevia.TargetsAndMarkers.BottomAlarmManager
             if (_bottomProfileAlarmStatusList.Count > 0 && _bottomProfileAlarmStatusList[0] == "")
             {
                 // The echosounder placeholder is " :0" and never includes the ping time.
-                _bottomProfileAlarmStatusList[0] = (" :0");
+                _bottomProfileAlarmStatusList[0] = " :0";
                 UpdateStringFromList(_bottomProfileAlarmStatusLastPing, _bottomProfileAlarmStatusList);
             }
         }
@@ -299,11 +298,8 @@ namespace Lornevia.TargetsAndMarkers.BottomAlarmManager
             _currentProfilesCookies = newProfilesCookies;
             {
                 string profilesString = "";
-                int value1;
                 foreach (string profile in _bottomProfileActivation.Keys)
                 {
-                    value1 = 0;
-                    _bottomProfileActivation.TryGetValue(profile, out value1);
                     profilesString += profile + ";";
                 }
                 if (profilesString.Length > 0)
