@@ -186,7 +186,7 @@ namespace Lornevia.TargetsAndMarkers.BottomAlarmManager
             ulong newPingNo = 0;
             try
             {
-                if (anyProfileHit.Count() > 0)
+                if (anyProfileHit.Count > 0)
                     newPingNo = Convert.ToUInt64(anyProfileHit[1]);
 
                 // Start of new ping - build new alarm list
@@ -238,11 +238,11 @@ namespace Lornevia.TargetsAndMarkers.BottomAlarmManager
             {
                 string profilesCausingAlarm = "";
                 // A single space in the first field is treated as a report with no hits.
-                if (anyProfileHit.Count() > 0 && anyProfileHit[0] != " ")
+                if (anyProfileHit.Count > 0 && anyProfileHit[0] != " ")
                 {
-                    foreach (string a in profileHitList) // Loop separate profile hit(s) in mixed string
+                    foreach (string hitEntry in profileHitList) // Loop separate profile hit(s) in mixed string
                     {
-                        List<string> profileHit = new List<string>(a.Split(':'));
+                        List<string> profileHit = new List<string>(hitEntry.Split(':'));
 
                         int state;
                         // Profiles missing from the activation dictionary read as 0 and never
@@ -276,7 +276,7 @@ namespace Lornevia.TargetsAndMarkers.BottomAlarmManager
                                                           Range = profileHit[2],
                                                           Depth = profileHit[3],
                                                           ProfilePointCausingAlarm = profileHit[4],
-                                                          AlarmText = a
+                                                          AlarmText = hitEntry
                                                       };
 
                             // Create list of all profiles in this ping
@@ -403,14 +403,13 @@ namespace Lornevia.TargetsAndMarkers.BottomAlarmManager
         {
             try
             {
-                foreach (IStatusMessage temp in messageList)
+                foreach (IStatusMessage message in messageList)
                 {
                     // The loop acknowledges each message; a throw stops the loop, but the list is
                     // still cleared after the catch.
-                    IStatusMessage tempMessage = temp;
                     if (_statusMessageLogger != null)
                     {
-                        _statusMessageLogger.AcknowledgeMessage(tempMessage);
+                        _statusMessageLogger.AcknowledgeMessage(message);
                     }
                 }
             }
@@ -424,11 +423,11 @@ namespace Lornevia.TargetsAndMarkers.BottomAlarmManager
         //-----------------------------------------------------------------------------
         private bool AlarmAlreadyIssued(List<IStatusMessage> messageList, string varText)
         {
-            foreach (IStatusMessage temp in messageList)
+            foreach (IStatusMessage message in messageList)
             {
                 // Matching uses a substring test, so a text already contained in any logged
                 // message suppresses a repeat.
-                if (temp.MessageText.Contains(varText))
+                if (message.MessageText.Contains(varText))
                 {
                     return true;
                 }
@@ -443,7 +442,7 @@ namespace Lornevia.TargetsAndMarkers.BottomAlarmManager
 
             // Includes the ping number, so the same range and depth in a later ping gives a new
             // text and a new message.
-            string text = ("Range: " + msgInfoBroken[2] + "m, Depth: " + msgInfoBroken[3] + "m, Source: " + msgInfoBroken[0] + ", PingNo: " + _lastPingNo.ToString(CultureInfo.InvariantCulture));
+            string text = "Range: " + msgInfoBroken[2] + "m, Depth: " + msgInfoBroken[3] + "m, Source: " + msgInfoBroken[0] + ", PingNo: " + _lastPingNo.ToString(CultureInfo.InvariantCulture);
             if (!AlarmAlreadyIssued(_alarmMsgList, text))
             {
                 MsgLog.LogOperationalAlarmMessageByID("BCJ1", "Bottom Alarm: ", text, true, false);
