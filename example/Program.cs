@@ -1,4 +1,4 @@
-// The start: runs the host stand-in with both components for the product group given (Sonar by
+// Runs the host stand-in with both components for the product group given (Sonar by
 // default, or Echosounder), sends a few pings of which some breach the limits, and prints what the
 // components publish and the status messages.
 using System;
